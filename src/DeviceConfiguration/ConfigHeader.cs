@@ -16,6 +16,20 @@ namespace DeviceConfiguration
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// Заголовок конфигурации устройства: подпись файла строится из номера устройства
+        /// </summary>
+        /// <param name="device">Номер устройства</param>
+        public ConfigHeader(int device)
+        {
+            SignatureFileCfg = "Cfg" + device;
+            Signature = SignatureFileCfg;
+            Version = SupportedVersions[0];
+            OffsetOfFirstSection = 0xE6;
+            NameProgram = string.Empty;
+            ProjectName = string.Empty;
+        }
+
         protected virtual void OnPropertyChanged([CallerMemberName] string PropertyName = null)
         {
             var handler = PropertyChanged;

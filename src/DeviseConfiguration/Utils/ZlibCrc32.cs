@@ -1,3 +1,4 @@
+using Ionic.Crc;
 using Ionic.Zlib;
 
 namespace DeviseConfiguration.Utils

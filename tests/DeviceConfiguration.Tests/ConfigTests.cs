@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Configuration.Sections;
+using DeviceConfiguration;
+using DeviceConfiguration.Sections;
+using Xunit;
+
+namespace DeviceConfiguration.Tests
+{
+    public class ConfigTests
+    {
+        private static Config Parse(byte[] data)
+        {
+            var parsed = new Config(33);
+            Assert.Equal(CfgResultCode.SUCCESS, parsed.ParseConfig(data));
+            return parsed;
+        }
+
+        private static Config With(params BaseSection[] sections)
+        {
+            var config = new Config(33);
+            foreach (var section in sections)
+                config.Sections.Add(section);
+            return config;
+        }
+
+        private static BaseSection Section(string name, IBodySection body)
+        {
+            return new BaseSection(name) { Body = body };
+        }
+
+        /// <summary>
+        /// The section kinds that GenerateTestConfig leaves out.
+        /// </summary>
+        private static Config OtherKinds()
+        {
+            var tOut = TOutExt.GetDefaultConfig(1);
+            tOut.TOutputs.Add(new TOutput { Number = 1, Id = 10 });
+            tOut.TOutputs.Add(new TOutput { Number = 2, Id = 20 });
+            tOut.Count = 2;
+            var byteCode = new FLByteCode { BytecodeVersion = 1, BytecodeData = new byte[] { 5, 6, 7 } };
+            byteCode.DiscreteOutputSignalProps.Add(new OutputSignalProperties { OutputOrder = 1, SignalIdentifier = 100, Name = "D1" });
+            byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { OutputOrder = 2, SignalIdentifier = 200, Name = "A1" });
+            var fmm = FmmAddrSection.GetDefaultConfig();
+            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 1, DataId = 2, DataTypeId = 3 });
+            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 4, DataId = 5, DataTypeId = 6 });
+            fmm.Count = 2;
+            return With(
+                Section("TInpExt1", TInpExt.GetDefaultConfig(1)),
+                Section("TOutExt1", tOut),
+                Section("FLDiagram1", new FLDiagram { DiagramData = new byte[] { 1, 2, 3, 4 } }),
+                Section("FLByteCode1", byteCode),
+                Section(Config.NameOfFmmSection, fmm));
+        }
+
+        [Fact]
+        public void GenerateTestConfigHoldsSeventeenSectionsWithTheCidFile()
+        {
+            Config config = Config.GenerateTestConfig();
+
+            Assert.Equal(17, config.Sections.Count);
+            var cid = (Iec61850Cid)config.Sections.Single(s => s.Header.SectionName == "Iec61850Cid").Body;
+            Assert.Equal(File.ReadAllBytes(Path.Combine("Resources", "Hibiscus01.icd")), cid.FileData);
+        }
+
+        [Fact]
+        public void WrittenConfigurationsParseBackAndWriteTheSameBytes()
+        {
+            foreach (Config config in new[] { Config.GenerateTestConfig(), OtherKinds() })
+            {
+                byte[] data = config.ToByteArray();
+                Config parsed = Parse(data);
+
+                Assert.Equal(config.Sections.Select(s => s.Header.SectionName + " " + s.Body.GetType()),
+                    parsed.Sections.Select(s => s.Header.SectionName + " " + s.Body.GetType()));
+                Assert.Equal(data.Skip(28), parsed.ToByteArray().Skip(28));
+            }
+        }
+
+        [Fact]
+        public void ParseRefusesBadDataWithItsResultCode()
+        {
+            byte[] good = With(Section("DevInfo", DevInfo.GetDefaultConfig())).ToByteArray();
+            byte[] version2 = (byte[])good.Clone();
+            version2[16] = 2;
+            byte[] changedBody = (byte[])good.Clone();
+            changedBody[0xE6 + SectionHeader.Size(1) + 20] ^= 0xFF;
+            byte[] unknownName = With(Section("Unknown", DevInfo.GetDefaultConfig())).ToByteArray();
+
+            Assert.Equal(CfgResultCode.INVALID_ARGUMENTS, new Config(33).ParseConfig(good.Take(0xE5).ToArray()));
+            Assert.Equal(CfgResultCode.INVALID_FILE_SIGNATURE, new Config(34).ParseConfig(good));
+            Assert.Equal(CfgResultCode.UNSUPPORTED_FILE_STRUCTURE, new Config(33).ParseConfig(version2));
+            Assert.Equal(CfgResultCode.INVALID_CRC_OF_SECTION, new Config(33).ParseConfig(changedBody));
+            Assert.Equal(CfgResultCode.UNKNOWN_SECTION_NAME, new Config(33).ParseConfig(unknownName));
+        }
+
+        [Fact]
+        public void SectionsAreFoundByNameAndNamedByAddress()
+        {
+            Config config = Config.GenerateTestConfig();
+
+            Assert.IsType<Settings>(config.GetSection("Settings").Body);
+            Assert.Null(config.GetSection("Absent"));
+            Assert.Equal("FLDiagram1", Config.GetNameOfAlgorithmDiagramSection(1));
+            Assert.Equal("FLDiagram", Config.GetNameOfAlgorithmDiagramSection(-1));
+            Assert.Equal("FLByteCode1", Config.GetNameOfAlgorithmBytecodeSection(1));
+            Assert.Equal("FLByteCode", Config.GetNameOfAlgorithmBytecodeSection(-1));
+        }
+
+        [Fact]
+        public void HeaderNotifiesChangedValuesAndParsedTimestamp()
+        {
+            byte[] data = new Config(33).ToByteArray();
+            var config = new Config(33);
+            var names = new List<string>();
+            config.Header.PropertyChanged += (sender, e) => names.Add(e.PropertyName);
+
+            Assert.Equal(CfgResultCode.SUCCESS, config.ParseConfig(data));
+            config.Header.ProjectName = "Project";
+            config.Header.ProjectName = "Project";
+
+            Assert.Equal(new[] { "Timestamp", "ProjectName" }, names);
+        }
+    }
+}
