@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -121,6 +122,72 @@ namespace DeviceConfiguration.Tests
             config.Header.ProjectName = "Project";
 
             Assert.Equal(new[] { "Timestamp", "ProjectName" }, names);
+        }
+
+        [Theory]
+        [InlineData(ArchiveHelper.CompressionType.ZLIB)]
+        [InlineData(ArchiveHelper.CompressionType.GZIP)]
+        public void CompressedSectionsAreStoredAsCompressedAndParseBack(ArchiveHelper.CompressionType compression)
+        {
+            var diagram = new byte[100];
+            new Random(1).NextBytes(diagram);
+            Config config = With(
+                Section("DOutExt1", DOutExt.GetDefaultConfig(1)),
+                Section("DevInfo", DevInfo.GetDefaultConfig()),
+                Section("FLDiagram1", new FLDiagram { DiagramData = diagram }));
+            foreach (BaseSection section in config.Sections)
+                section.Header.Compress = (byte)compression;
+
+            Config parsed = Parse(config.ToByteArray());
+
+            Assert.Equal(config.Sections.Select(s => s.Body.ToByteArray(1)), parsed.Sections.Select(s => s.Body.ToByteArray(1)));
+            Assert.Equal(diagram, ((FLDiagram)parsed.GetSection("FLDiagram1").Body).DiagramData);
+            Assert.Equal(new DevInfo(1).DevName, ((DevInfo)parsed.GetSection("DevInfo").Body).DevName);
+            uint plainLength = (uint)(SectionHeader.Size(1) + new DevInfo(1).ToByteArray(1).Length + 4);
+            Assert.True(config.GetSection("DevInfo").Header.SectionLength < plainLength);
+        }
+
+        [Fact]
+        public void ValuesComeBackFromWriteAndParse()
+        {
+            var serial = SerialLines.GetDefaultConfig();
+            serial.SerialLineConfigs[0].SpeedBOD = 9600;
+            var serialExt = SerialLinesExt.GetDefaultConfig(1);
+            serialExt.SerialLineConfigs[0].SpeedBOD = 9600;
+            var ethernet = Ethernet.GetDefaultConfig();
+            ethernet.EthernetInterface.EthernetPoints[0].Name = "";
+            ethernet.EthernetInterface.EthernetPoints[1].IPAddress = 0x0101A8C0;
+            var fmm = FmmAddrSection.GetDefaultConfig();
+            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 1, DataId = 2, DataTypeId = 3 });
+            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 4, DataId = 5, DataTypeId = 6 });
+            fmm.Count = 2;
+            var byteCode = new FLByteCode { BytecodeData = new byte[] { 1 } };
+            byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { Name = "A1" });
+            byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { Name = "A2" });
+
+            Config parsed = Parse(With(
+                Section("SerialLines", serial),
+                Section("SerialLines1", serialExt),
+                Section("Ethernet", ethernet),
+                Section("Fmm1", fmm),
+                Section("Iec101Cli", Iec101Cli.GetDefaultConfig()),
+                Section("FLByteCode", byteCode)).ToByteArray());
+
+            var parsedSerial = (SerialLines)parsed.GetSection("SerialLines").Body;
+            Assert.Equal(3, parsedSerial.Count);
+            Assert.Equal(9600u, parsedSerial.SerialLineConfigs[0].SpeedBOD);
+            var parsedSerialExt = (SerialLinesExt)parsed.GetSection("SerialLines1").Body;
+            Assert.Equal(3, parsedSerialExt.Count);
+            Assert.Equal(9600u, parsedSerialExt.SerialLineConfigs[0].SpeedBOD);
+            var points = ((Ethernet)parsed.GetSection("Ethernet").Body).EthernetInterface.EthernetPoints;
+            Assert.Equal(new[] { "", ethernet.EthernetInterface.EthernetPoints[1].Name }, points.Select(p => p.Name));
+            Assert.Equal(0x0101A8C0u, points[1].IPAddress);
+            var parsedFmm = (FmmAddrSection)parsed.GetSection("Fmm1").Body;
+            Assert.Equal(new[] { 1, 4 }, parsedFmm.FmmAddrs.Select(a => (int)a.AddrOffset));
+            Assert.All(((Iec101Cli)parsed.GetSection("Iec101Cli").Body).ClientIec101s,
+                client => Assert.Equal("C101", client.CommonSettingsClient101.Signature));
+            Assert.Equal(new[] { "A1", "A2" },
+                ((FLByteCode)parsed.GetSection("FLByteCode").Body).AnalogOutputSignalProps.Select(p => p.Name));
         }
     }
 }

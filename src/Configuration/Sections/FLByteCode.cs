@@ -63,9 +63,9 @@ namespace Configuration.Sections
 
         public byte[] ToByteArray(uint version)
         {
-            string discreteNamesStr = string.Join("\0", DiscreteOutputSignalProps.Select(sp => sp.Name)) + "\0";
+            string discreteNamesStr = string.Concat(DiscreteOutputSignalProps.Select(sp => sp.Name + "\0"));
             byte[] arrDscrName = Encoding.UTF8.GetBytes(discreteNamesStr);
-            string analogNamesStr = string.Join("\0", AnalogOutputSignalProps.Select(sp => sp.Name)) + "\0";
+            string analogNamesStr = string.Concat(AnalogOutputSignalProps.Select(sp => sp.Name + "\0"));
             byte[] arrAnlgName = Encoding.UTF8.GetBytes(analogNamesStr);
 
             byte[] byteArray = new byte[8];

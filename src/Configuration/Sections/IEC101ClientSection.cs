@@ -95,7 +95,7 @@ namespace Configuration.Sections
     #region CommonSettingsClient101
     public class CommonSettingsClient101
     {
-        public string Signature { get; set; } = "С101";
+        public string Signature { get; set; } = "C101";
         public ushort FullLength
         {
             get

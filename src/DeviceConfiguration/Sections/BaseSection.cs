@@ -114,16 +114,12 @@ namespace DeviceConfiguration.Sections
             // The body is serialised with the section's own Header.Version. The version argument
             // only selects the header layout.
             var bodyBytes = Body.ToByteArray(Header.Version);
+            if (Header.Compress != 0) // жмем
+                bodyBytes = ArchiveHelper.CompressData(bodyBytes, (ArchiveHelper.CompressionType)Header.Compress);
             Header.SectionLength = (uint)(SectionHeader.Size(version) + bodyBytes.Length + 4);//секция + длина данных + CRC
             var arrayBytes = new byte[Header.SectionLength];
             Header.ToByteArray(version).CopyTo(arrayBytes, 0);
-            if (Header.Compress != 0) // жмем
-            {
-                var compBody = ArchiveHelper.CompressData(bodyBytes, (ArchiveHelper.CompressionType)Header.Compress);
-                compBody.CopyTo(arrayBytes, SectionHeader.Size(version));
-            }
-            else
-                bodyBytes.CopyTo(arrayBytes, SectionHeader.Size(version));
+            bodyBytes.CopyTo(arrayBytes, SectionHeader.Size(version));
 
             // The CRC is computed last, after the header and body are in place, over all bytes
             // except the final four. This matches the check in FromByteArray.
@@ -220,6 +216,8 @@ namespace DeviceConfiguration.Sections
                 case "TOutExt3":
                     return new TOutExt(1, 1);
                 case "Fmm":
+                case "Fmm0":
+                case "Fmm1":
                     return new FmmAddrSection(1);
                 default:
                     return null;

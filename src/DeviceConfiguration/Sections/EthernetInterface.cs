@@ -62,8 +62,8 @@ namespace DeviceConfiguration.Sections
         }
         
         /// <summary>
-        /// Does not check bounds. The data must hold the header, InterfaceCount records and at
-        /// least InterfaceCount non-empty names, or indexing throws.
+        /// Does not check bounds. The data must hold the header, InterfaceCount records and
+        /// InterfaceCount NUL-terminated names, which may be empty.
         /// </summary>
         public static EthernetInterface FromByteArray(byte[] data, int offset)
         {
@@ -87,7 +87,7 @@ namespace DeviceConfiguration.Sections
             // to the following sections. Only the first InterfaceCount names are used.
             var bytesOtherEvents = data.Skip(offset).ToArray();
             var names = Encoding.UTF8.GetString(bytesOtherEvents)
-                .Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                .Split('\0');
             for (int i = 0; i < ret.EthernetPoints.Count; ++i)
             {
                 ret.EthernetPoints[i].Name = names[i];
@@ -318,9 +318,9 @@ namespace DeviceConfiguration.Sections
     public class Ethernet : IBodySection
     {
         public uint Version { get; set; }
-        private EthernetInterface EthernetInterface;
-        private ObservableCollection<PollingChannel> PollChannel;
-        private Sntp Sntp;        
+        public EthernetInterface EthernetInterface;
+        public ObservableCollection<PollingChannel> PollChannel;
+        public Sntp Sntp;        
         /// <summary>
         /// These three sizes add up to a minimum of 65 bytes, but MinSectionSize is only stored and
         /// is not used by any method shown here.
@@ -380,8 +380,7 @@ namespace DeviceConfiguration.Sections
             EthernetInterface = EthernetInterface.FromByteArray(bytes, offset);
 
             // Where the polling channels start is recomputed by encoding the parsed names again.
-            // This gives the right offset only when the names round-trip exactly and none of them
-            // is empty.
+            // This gives the right offset only when the names round-trip exactly.
             var mcs = String.Join("\0", this.EthernetInterface.EthernetPoints.Select(sp => sp.Name)) + '\0';
             var namesBytes = Encoding.UTF8.GetBytes(mcs);
             offset += EthernetInterface.MinSectionSize+ EthernetInterface.EthernetPointSize*EthernetInterface.InterfaceCount+namesBytes.Length;

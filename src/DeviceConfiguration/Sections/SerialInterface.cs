@@ -121,12 +121,6 @@ namespace DeviceConfiguration.Sections
 
         public ushort Count { get; set; }
         public List<SerialLinesConfig> SerialLineConfigs { get; set; }
-        /// <summary>
-        /// MinSectionSize is 1, but the count is a ushort. The writer puts 2 bytes at offset 0, and
-        /// the first record then overwrites the high byte. The reader takes 2 bytes, so the high
-        /// byte comes from the first record's speed. The count only comes through intact when the
-        /// two bytes agree.
-        /// </summary>
         private int MinSectionSize = 1;
         private int SetPointSize = 41;
         public SerialLines(uint version)
@@ -142,7 +136,7 @@ namespace DeviceConfiguration.Sections
 
         public CfgResultCode FromByteArray(uint version, byte[] bytes, int offset, int size)
         {
-            Count = BitConverter.ToUInt16(bytes, offset);
+            Count = bytes[offset];
             
             offset += MinSectionSize;
             for (int i = 0; i < Count; ++i)
@@ -181,8 +175,7 @@ namespace DeviceConfiguration.Sections
             // Example: 3 default lines with empty names give 1 + 3*41 + 3 = 127 bytes. The names
             // joined as "\0\0" plus the final NUL take 3 bytes.
             var ret = new byte[MinSectionSize + (SerialLineConfigs.Count * SetPointSize)+buffer.Length];
-            // Count is written as 2 bytes, but offset 1 is then overwritten by the first record.
-            Array.Copy(BitConverter.GetBytes(Count), 0, ret, 0, 2);
+            ret[0] = (byte)Count;
             var offset = MinSectionSize;
             foreach (var mc in SerialLineConfigs)
             {

@@ -36,11 +36,10 @@ namespace DeviceConfiguration.Sections
         {
             if (bytes == null || offset < 0 || size < 0 || offset > bytes.Length)
                 return CfgResultCode.INVALID_ARGUMENTS;
-            // The count is read as two bytes, so two bytes must remain past offset even though the
-            // header size may be smaller.
-            if (size < ISectionSize || size > bytes.Length - offset || bytes.Length - offset < sizeof(ushort))
+            // The count is read as one byte, the header size, so the header must remain past offset.
+            if (size < ISectionSize || size > bytes.Length - offset || bytes.Length - offset < ISectionSize)
                 return CfgResultCode.INVALID_SECTION_SIZE;
-            ushort count = BitConverter.ToUInt16(bytes, offset);
+            ushort count = bytes[offset];
             // The product is computed in long so a large count cannot overflow. All count records
             // must fit after the header.
             if ((long)count * SetPointSize > size - ISectionSize)
@@ -84,7 +83,7 @@ namespace DeviceConfiguration.Sections
             byte[] spBytes = new byte[ISectionSize + SerialLineConfigs.Count * SetPointSize + names.Length];
             // The header is written from the Count property, not from SerialLineConfigs.Count, so
             // the two must be kept equal.
-            Array.Copy(BitConverter.GetBytes(Count), 0, spBytes, 0, 2);
+            spBytes[0] = (byte)Count;
             int offset = ISectionSize;
 
             foreach (SerialLineExtConfig setPoint in SerialLineConfigs)
