@@ -31,6 +31,15 @@ namespace DeviceConfiguration.Tests
             return new BaseSection(name) { Body = body };
         }
 
+        private static FmmAddrSection FmmWithTwoAddresses()
+        {
+            var fmm = FmmAddrSection.GetDefaultConfig();
+            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 1, DataId = 2, DataTypeId = 3 });
+            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 4, DataId = 5, DataTypeId = 6 });
+            fmm.Count = 2;
+            return fmm;
+        }
+
         /// <summary>
         /// The section kinds that GenerateTestConfig leaves out.
         /// </summary>
@@ -43,16 +52,12 @@ namespace DeviceConfiguration.Tests
             var byteCode = new FLByteCode { BytecodeVersion = 1, BytecodeData = new byte[] { 5, 6, 7 } };
             byteCode.DiscreteOutputSignalProps.Add(new OutputSignalProperties { OutputOrder = 1, SignalIdentifier = 100, Name = "D1" });
             byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { OutputOrder = 2, SignalIdentifier = 200, Name = "A1" });
-            var fmm = FmmAddrSection.GetDefaultConfig();
-            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 1, DataId = 2, DataTypeId = 3 });
-            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 4, DataId = 5, DataTypeId = 6 });
-            fmm.Count = 2;
             return With(
                 Section("TInpExt1", TInpExt.GetDefaultConfig(1)),
                 Section("TOutExt1", tOut),
                 Section("FLDiagram1", new FLDiagram { DiagramData = new byte[] { 1, 2, 3, 4 } }),
                 Section("FLByteCode1", byteCode),
-                Section(Config.NameOfFmmSection, fmm));
+                Section(Config.NameOfFmmSection, FmmWithTwoAddresses()));
         }
 
         [Fact]
@@ -157,10 +162,6 @@ namespace DeviceConfiguration.Tests
             var ethernet = Ethernet.GetDefaultConfig();
             ethernet.EthernetInterface.EthernetPoints[0].Name = "";
             ethernet.EthernetInterface.EthernetPoints[1].IPAddress = 0x0101A8C0;
-            var fmm = FmmAddrSection.GetDefaultConfig();
-            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 1, DataId = 2, DataTypeId = 3 });
-            fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 4, DataId = 5, DataTypeId = 6 });
-            fmm.Count = 2;
             var byteCode = new FLByteCode { BytecodeData = new byte[] { 1 } };
             byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { Name = "A1" });
             byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { Name = "A2" });
@@ -169,7 +170,7 @@ namespace DeviceConfiguration.Tests
                 Section("SerialLines", serial),
                 Section("SerialLines1", serialExt),
                 Section("Ethernet", ethernet),
-                Section("Fmm1", fmm),
+                Section("Fmm1", FmmWithTwoAddresses()),
                 Section("Iec101Cli", Iec101Cli.GetDefaultConfig()),
                 Section("FLByteCode", byteCode)).ToByteArray());
 

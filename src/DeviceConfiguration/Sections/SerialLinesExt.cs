@@ -36,8 +36,7 @@ namespace DeviceConfiguration.Sections
         {
             if (bytes == null || offset < 0 || size < 0 || offset > bytes.Length)
                 return CfgResultCode.INVALID_ARGUMENTS;
-            // The count is read as one byte, the header size, so the header must remain past offset.
-            if (size < ISectionSize || size > bytes.Length - offset || bytes.Length - offset < ISectionSize)
+            if (size < ISectionSize || size > bytes.Length - offset)
                 return CfgResultCode.INVALID_SECTION_SIZE;
             ushort count = bytes[offset];
             // The product is computed in long so a large count cannot overflow. All count records
