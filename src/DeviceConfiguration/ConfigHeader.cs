@@ -144,7 +144,7 @@ namespace DeviceConfiguration
             byte[] buffer = Encoding.UTF8.GetBytes(Signature);
             Array.Copy(buffer, 0, data, 0, Math.Min(buffer.Length, 16));
             Array.Copy(BitConverter.GetBytes(Version), 0, data, 16, 4);
-            Timestamp = DateTime.Now;
+            Timestamp = DateTime.UtcNow;
             Array.Copy(BitConverter.GetBytes(timestamp), 0, data, 20, 8);
             Array.Copy(BitConverter.GetBytes(OffsetOfFirstSection), 0, data, 28, 2);
             buffer = Encoding.UTF8.GetBytes(NameProgram);

@@ -68,6 +68,8 @@ namespace DeviceConfiguration.Tests
             Assert.Equal(17, config.Sections.Count);
             var cid = (Iec61850Cid)config.Sections.Single(s => s.Header.SectionName == "Iec61850Cid").Body;
             Assert.Equal(File.ReadAllBytes(Path.Combine("Resources", "Hibiscus01.icd")), cid.FileData);
+            var clients = ((ModbusCli)config.GetSection("ModbusCli").Body).ClientModbusList;
+            Assert.Equal(new[] { 1, 1, 1, 1, 1, 1 }, clients.Select(c => c.DeviceClientList.Count));
         }
 
         [Fact]
@@ -117,7 +119,19 @@ namespace DeviceConfiguration.Tests
         [Fact]
         public void HeaderNotifiesChangedValuesAndParsedTimestamp()
         {
-            byte[] data = new Config(33).ToByteArray();
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            byte[] data;
+            try
+            {
+                data = new Config(33).ToByteArray();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
             var config = new Config(33);
             var names = new List<string>();
             config.Header.PropertyChanged += (sender, e) => names.Add(e.PropertyName);
@@ -127,6 +141,7 @@ namespace DeviceConfiguration.Tests
             config.Header.ProjectName = "Project";
 
             Assert.Equal(new[] { "Timestamp", "ProjectName" }, names);
+            Assert.InRange(DateTime.UtcNow - config.Header.Timestamp, TimeSpan.Zero, TimeSpan.FromMinutes(1));
         }
 
         [Theory]
@@ -165,14 +180,23 @@ namespace DeviceConfiguration.Tests
             var byteCode = new FLByteCode { BytecodeData = new byte[] { 1 } };
             byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { Name = "A1" });
             byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { Name = "A2" });
+            var modbus = ModbusSvr.GetDefaultConfigExt(5);
+            modbus.CardData.TUList.Add(CardDataElement.GetDefaultConfig(0x03));
+            var diagramBytes = new byte[] { 1, 0, 0, 0, 2, 0, 0, 0, 12, 0, 0, 0, 7, 8 };
+            var diagram = new FLDiagram();
+            diagram.FromByteArray(1, diagramBytes, 0, diagramBytes.Length);
+            var iec101 = Iec101Cli.GetDefaultConfig();
+            iec101.ClientIec101s[0].DeviceClients[0].CardDataElements.Add(new ElementTIData());
 
             Config parsed = Parse(With(
                 Section("SerialLines", serial),
                 Section("SerialLines1", serialExt),
                 Section("Ethernet", ethernet),
                 Section("Fmm1", FmmWithTwoAddresses()),
-                Section("Iec101Cli", Iec101Cli.GetDefaultConfig()),
-                Section("FLByteCode", byteCode)).ToByteArray());
+                Section("Iec101Cli", iec101),
+                Section("FLByteCode", byteCode),
+                Section("ModbusSvr", modbus),
+                Section("FLDiagram", diagram)).ToByteArray());
 
             var parsedSerial = (SerialLines)parsed.GetSection("SerialLines").Body;
             Assert.Equal(3, parsedSerial.Count);
@@ -189,6 +213,17 @@ namespace DeviceConfiguration.Tests
                 client => Assert.Equal("C101", client.CommonSettingsClient101.Signature));
             Assert.Equal(new[] { "A1", "A2" },
                 ((FLByteCode)parsed.GetSection("FLByteCode").Body).AnalogOutputSignalProps.Select(p => p.Name));
+            Assert.IsType<ElementTIData>(((Iec101Cli)parsed.GetSection("Iec101Cli").Body).ClientIec101s[0].DeviceClients[0].CardDataElements.Last());
+            var parsedModbus = (ModbusSvr)parsed.GetSection("ModbusSvr").Body;
+            Assert.Equal(5, parsedModbus.ModbusParam.ServerNumber);
+            Assert.Equal(5, parsedModbus.CardData.TUList.Count);
+            Assert.Equal(new byte[] { 7, 8 }, ((FLDiagram)parsed.GetSection("FLDiagram").Body).DiagramData);
+
+            var cfg = new Iec61850Cfg { OriginalFileName = "a.cid", FileData = new byte[] { 1, 2, 3 } };
+            byte[] cfgBytes = cfg.ToByteArray(1);
+            var parsedCfg = new Iec61850Cfg();
+            parsedCfg.FromByteArray(1, cfgBytes, 0, cfgBytes.Length);
+            Assert.Equal(new byte[] { 1, 2, 3 }, parsedCfg.FileData);
         }
     }
 }

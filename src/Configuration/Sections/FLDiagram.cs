@@ -32,7 +32,7 @@ namespace Configuration.Sections
 
         public byte[] ToByteArray(uint version)
         {
-            byte[] byteArray = new byte[DiagramDataDefaultOffset];
+            byte[] byteArray = new byte[DiagrammOffset];
             Array.Copy(BitConverter.GetBytes(DiagrammVersion), 0, byteArray, 0, 4);
             Array.Copy(BitConverter.GetBytes(DiagrammLength), 0, byteArray, 4, 4);
             Array.Copy(BitConverter.GetBytes(DiagrammOffset), 0, byteArray, 8, 2);

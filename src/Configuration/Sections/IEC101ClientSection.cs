@@ -345,8 +345,8 @@ namespace Configuration.Sections
         public byte ElementType { get; set; } = 2;
         public uint FirstAddress { get; set; }
         public byte AddressCount { get => (byte)SignalIds.Length; }
-        public uint[] SignalIds { get; set; }
-        public string[] Names { get; set; }
+        public uint[] SignalIds { get; set; } = new uint[0];
+        public string[] Names { get; set; } = new string[0];
 
         public DeviceConfiguration.CfgResultCode FromByteArray(byte[] bytes, int offset)
         {

@@ -44,6 +44,7 @@ namespace Configuration.Sections
             byte[] Result = new byte[6];
 
             Array.Copy(BitConverter.GetBytes(FileLength), 0, Result, 0, 4);
+            FileOffset = (UInt16)(6 + Encoding.UTF8.GetByteCount(OriginalFileName + '\0'));
             Array.Copy(BitConverter.GetBytes(FileOffset), 0, Result, 4, 2);
 
             byte[] UTF8Name = Encoding.UTF8.GetBytes(OriginalFileName + '\0');

@@ -58,7 +58,7 @@ namespace Configuration.Sections
             for (int i = 0; i < 6; i++)
             {
                 Result.ClientModbusList.Add(new ClientModbus());
-                foreach (ClientModbus client in Result.ClientModbusList)
+                foreach (ClientModbus client in Result.ClientModbusList.Skip(i))
                 {
                     DeviceClient deviceClient = new DeviceClient();
                     deviceClient.CardData.ElementCardDataList.Add(new TSElement());

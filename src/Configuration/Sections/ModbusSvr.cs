@@ -43,6 +43,9 @@ namespace Configuration.Sections
         /// <summary> Запись секции в конфигурационный файл </summary>
         public byte[] ToByteArray(uint version)
         {
+            this.ModbusParam.TSCount = (ushort)CardData.TSList.Count;
+            this.ModbusParam.TICount = (ushort)CardData.TIList.Count;
+            this.ModbusParam.TUCount = (ushort)CardData.TUList.Count;
             int Length = this.ModbusParam.FullLength + (this.ModbusParam.TSCount
                 + this.ModbusParam.TICount + this.ModbusParam.TUCount) * 10;
             byte[] Result = new byte[Length];
@@ -75,6 +78,7 @@ namespace Configuration.Sections
                 ModbusParam = ModbusParam.GetDefaultConfig(version),
                 CardData = CardData.GetDefaultConfig(version)
             };
+            Result.ModbusParam.ServerNumber = address;
 
             return Result;
         }

@@ -71,9 +71,8 @@ namespace DeviceConfiguration.Sections
             byte[] arr_name = Encoding.UTF8.GetBytes(name);
 
             byte[] result = new byte[MinSectionSize + (AInputs.Count * SetAInputSize) + arr_name.Length];
-            // Count is written as stored, not as AInputs.Count. Readers trust it, so it must match
-            // the list.
-            Array.Copy(BitConverter.GetBytes(Count), 0, result, 0, 2);
+            // AInputs.Count is written, so the header that readers trust matches the list.
+            Array.Copy(BitConverter.GetBytes((ushort)AInputs.Count), 0, result, 0, 2);
             int ind = MinSectionSize;
             foreach (var item in AInputs)
             {

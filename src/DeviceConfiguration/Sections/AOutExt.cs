@@ -88,7 +88,7 @@ namespace DeviceConfiguration.Sections
             allTags += '\0';
             byte[] tagsBytes = Encoding.UTF8.GetBytes(allTags);
             byte[] data = new byte[MinSectionSize + (AOutputs.Count * SetAOutputSize) + tagsBytes.Length];
-            Array.Copy(BitConverter.GetBytes(Count), 0, data, 0, 2);
+            Array.Copy(BitConverter.GetBytes((ushort)AOutputs.Count), 0, data, 0, 2);
             int offset = MinSectionSize;
             foreach (var aOut in AOutputs)
             {

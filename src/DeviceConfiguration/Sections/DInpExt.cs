@@ -73,8 +73,8 @@ namespace DeviceConfiguration.Sections
             byte[] arr_name = Encoding.UTF8.GetBytes(name);
 
             byte[] result = new byte[MinSectionSize + (DInputs.Count * SetDInputSize) + arr_name.Length];
-            // The stored Count is written, not DInputs.Count, so the two must be kept equal.
-            Array.Copy(BitConverter.GetBytes(Count), 0, result, 0, 2);
+            // DInputs.Count is written, so the header matches the records.
+            Array.Copy(BitConverter.GetBytes((ushort)DInputs.Count), 0, result, 0, 2);
             int ind = MinSectionSize;
             foreach (var item in DInputs)
             {

@@ -64,8 +64,8 @@ namespace DeviceConfiguration.Sections
             byte[] arr_name = Encoding.UTF8.GetBytes(name);
 
             byte[] result = new byte[MinSectionSize + (DOutputs.Count * SetDOutputSize) + arr_name.Length];
-            // The stored Count is written, not DOutputs.Count, so the two must be kept equal.
-            Array.Copy(BitConverter.GetBytes(Count), 0, result, 0, 2);
+            // DOutputs.Count is written, so the header matches the records.
+            Array.Copy(BitConverter.GetBytes((ushort)DOutputs.Count), 0, result, 0, 2);
             int ind = MinSectionSize;
             foreach (var item in DOutputs)
             {

@@ -118,7 +118,7 @@ namespace DeviceConfiguration.Sections
             Array.Copy(BitConverter.GetBytes(IsEnabled), 0, data, 2, 2);
             Array.Copy(BitConverter.GetBytes(BaseAddr), 0, data, 4, 2);
             Array.Copy(BitConverter.GetBytes(ByteOrder), 0, data, 6, 2);
-            Array.Copy(BitConverter.GetBytes(Count), 0, data, 8, 2);
+            Array.Copy(BitConverter.GetBytes((ushort)FmmAddrs.Count), 0, data, 8, 2);
             for (int i = 0; i < CoeffList.Length; i++)
             {
                 Array.Copy(BitConverter.GetBytes(CoeffList[i]), 0, data, 10 + (4 * i), 4);

@@ -175,7 +175,7 @@ namespace DeviceConfiguration.Sections
             // Example: 3 default lines with empty names give 1 + 3*41 + 3 = 127 bytes. The names
             // joined as "\0\0" plus the final NUL take 3 bytes.
             var ret = new byte[MinSectionSize + (SerialLineConfigs.Count * SetPointSize)+buffer.Length];
-            ret[0] = (byte)Count;
+            ret[0] = (byte)SerialLineConfigs.Count;
             var offset = MinSectionSize;
             foreach (var mc in SerialLineConfigs)
             {
@@ -190,8 +190,7 @@ namespace DeviceConfiguration.Sections
         public static SerialLines GetDefaultConfig(uint version = 1)
         {
             var ret = new SerialLines(version);
-            // Three default lines. Count is kept equal to the list length because the writer emits
-            // Count, not the length of the list.
+            // Three default lines. Count is kept equal to the list length.
             for (ushort i = 1; i <= 3; i++)
             {
                 ret.SerialLineConfigs.Add(new SerialLinesConfig());

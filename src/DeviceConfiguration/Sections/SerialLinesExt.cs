@@ -80,9 +80,8 @@ namespace DeviceConfiguration.Sections
             #endregion
             #region Настройки
             byte[] spBytes = new byte[ISectionSize + SerialLineConfigs.Count * SetPointSize + names.Length];
-            // The header is written from the Count property, not from SerialLineConfigs.Count, so
-            // the two must be kept equal.
-            spBytes[0] = (byte)Count;
+            // The header is written from SerialLineConfigs.Count, so it matches the records.
+            spBytes[0] = (byte)SerialLineConfigs.Count;
             int offset = ISectionSize;
 
             foreach (SerialLineExtConfig setPoint in SerialLineConfigs)

@@ -114,9 +114,8 @@ namespace DeviceConfiguration.Sections
             #endregion
             #region Настройки
             byte[] spBytes = new byte[MinSectionSize + TInputs.Count * SetTInputSize + names.Length];
-            // The header is written from the Count property, not from TInputs.Count, so the two
-            // must be kept equal.
-            Array.Copy(BitConverter.GetBytes(Count), 0, spBytes, 0, 2);
+            // The header is written from TInputs.Count, so it matches the records.
+            Array.Copy(BitConverter.GetBytes((ushort)TInputs.Count), 0, spBytes, 0, 2);
             int offset = MinSectionSize;
 
             foreach (TInput setPoint in TInputs)

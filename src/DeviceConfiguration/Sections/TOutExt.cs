@@ -71,7 +71,7 @@ namespace DeviceConfiguration.Sections
         public byte[] ToByteArray(uint version)
         {
             byte[] data = new byte[MinSectionSize + TOutputs.Count * SetTOutputSize];
-            Array.Copy(BitConverter.GetBytes(Count), 0, data, 0, 2);
+            Array.Copy(BitConverter.GetBytes((ushort)TOutputs.Count), 0, data, 0, 2);
             int offset = MinSectionSize;
             foreach (var tOut in TOutputs)
             {
