@@ -36,7 +36,6 @@ namespace DeviceConfiguration.Tests
             var fmm = FmmAddrSection.GetDefaultConfig();
             fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 1, DataId = 2, DataTypeId = 3 });
             fmm.FmmAddrs.Add(new FmmAddr { AddrOffset = 4, DataId = 5, DataTypeId = 6 });
-            fmm.Count = 2;
             return fmm;
         }
 
@@ -48,7 +47,6 @@ namespace DeviceConfiguration.Tests
             var tOut = TOutExt.GetDefaultConfig(1);
             tOut.TOutputs.Add(new TOutput { Number = 1, Id = 10 });
             tOut.TOutputs.Add(new TOutput { Number = 2, Id = 20 });
-            tOut.Count = 2;
             var byteCode = new FLByteCode { BytecodeVersion = 1, BytecodeData = new byte[] { 5, 6, 7 } };
             byteCode.DiscreteOutputSignalProps.Add(new OutputSignalProperties { OutputOrder = 1, SignalIdentifier = 100, Name = "D1" });
             byteCode.AnalogOutputSignalProps.Add(new OutputSignalProperties { OutputOrder = 2, SignalIdentifier = 200, Name = "A1" });

@@ -44,10 +44,10 @@ namespace Configuration.Sections
             byte[] Result = new byte[6];
 
             Array.Copy(BitConverter.GetBytes(FileLength), 0, Result, 0, 4);
-            FileOffset = (UInt16)(6 + Encoding.UTF8.GetByteCount(OriginalFileName + '\0'));
+            byte[] UTF8Name = Encoding.UTF8.GetBytes(OriginalFileName + '\0');
+            FileOffset = (UInt16)(6 + UTF8Name.Length);
             Array.Copy(BitConverter.GetBytes(FileOffset), 0, Result, 4, 2);
 
-            byte[] UTF8Name = Encoding.UTF8.GetBytes(OriginalFileName + '\0');
             Result = Result.Concat(UTF8Name).ToArray();
             Result = Result.Concat(FileData).ToArray();
 

@@ -57,15 +57,13 @@ namespace Configuration.Sections
             ModbusCli Result = new ModbusCli(version);
             for (int i = 0; i < 6; i++)
             {
-                Result.ClientModbusList.Add(new ClientModbus());
-                foreach (ClientModbus client in Result.ClientModbusList.Skip(i))
-                {
-                    DeviceClient deviceClient = new DeviceClient();
-                    deviceClient.CardData.ElementCardDataList.Add(new TSElement());
-                    deviceClient.CardData.ElementCardDataList.Add(new TIElement());
-                    deviceClient.CardData.ElementCardDataList.Add(new TUElement());
-                    client.DeviceClientList.Add(deviceClient);
-                }
+                ClientModbus client = new ClientModbus();
+                DeviceClient deviceClient = new DeviceClient();
+                deviceClient.CardData.ElementCardDataList.Add(new TSElement());
+                deviceClient.CardData.ElementCardDataList.Add(new TIElement());
+                deviceClient.CardData.ElementCardDataList.Add(new TUElement());
+                client.DeviceClientList.Add(deviceClient);
+                Result.ClientModbusList.Add(client);
             }
             return Result;
         }
