@@ -143,7 +143,6 @@ namespace Configuration.Sections
             byteArray[11] = IOALength;
             Array.Copy(BitConverter.GetBytes(PollingPeriod), 0, byteArray, 12, 2);
             serverNameBytes.CopyTo(byteArray, 14);
-            serverNameBytes.CopyTo(byteArray, 14);
 
             return byteArray;
         }

@@ -14,13 +14,11 @@ namespace Configuration.Sections
         public Iec101Svr(uint version)
         {
             Version = version;
-            var _ = Version;
         }
 
         public Iec101Svr(uint address, uint version)
         {
             Version = version;
-            var _ = Version;
         }
 
         public CfgResultCode FromByteArray(uint version, byte[] bytes, int offset, int size)

@@ -15,13 +15,11 @@ namespace Configuration.Sections
         public Iec104Svr(uint version)
         {
             Version = version;
-            var _ = Version;
         }
 
         public Iec104Svr(uint address, uint version)
         {
             Version = version;
-            var _ = Version;
         }
 
         public CfgResultCode FromByteArray(uint version, byte[] bytes, int offset, int size)

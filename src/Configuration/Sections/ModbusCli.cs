@@ -435,8 +435,7 @@ namespace Configuration.Sections
         {
             get
             {
-                string str = string.Join("\0", this.IdentifiersNames) + '\0';
-                byte[] UTF8Name = Encoding.UTF8.GetBytes(str);
+                byte[] UTF8Name = Encoding.UTF8.GetBytes(this.IdentifiersNames + '\0');
                 return (ushort)(16 + UTF8Name.Length);
             }
         }

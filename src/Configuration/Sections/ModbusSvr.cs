@@ -73,7 +73,7 @@ namespace Configuration.Sections
         public static ModbusSvr GetDefaultConfigExt(byte address, UInt32 version = 1)
         {
             // Создаем объект верху
-            ModbusSvr Result = new ModbusSvr((UInt32)address, version)
+            ModbusSvr Result = new ModbusSvr(address, version)
             {
                 ModbusParam = ModbusParam.GetDefaultConfig(version),
                 CardData = CardData.GetDefaultConfig(version)

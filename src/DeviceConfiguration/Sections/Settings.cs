@@ -87,7 +87,7 @@ namespace DeviceConfiguration.Sections
         /// <summary>
         /// The sizes are the same for every version, because the 0x01 branches only restate them.
         /// </summary>
-        int MainSectionSize = 07;
+        int MainSectionSize = 7;
         int SetPointSize = 35;
 
         public Settings(uint version)
