@@ -18,7 +18,7 @@ namespace DeviceConfiguration.Sections
 
         private int MinSectionSize = 2;
         public List<AInput> AInputs { get; set; }
-        private int SetAInputSize = 11;
+        private int SetAInputSize = AInput.STRUCT_SIZE;
 
         public AInpExt(byte address, uint version)
         {

@@ -23,7 +23,7 @@ namespace DeviceConfiguration.Sections
         public List<AOutput> AOutputs { get; set; }
 
         private int MinSectionSize = 0x02;
-        private int SetAOutputSize = 0x18;
+        private int SetAOutputSize = AOutput.STRUCT_SIZE;
 
         /// <summary>
         /// Конструктор класса AOutExt

@@ -17,7 +17,7 @@ namespace DeviceConfiguration.Sections
 
         private int MinSectionSize = 2;
         public List<DOutput> DOutputs { get; set; }
-        private int SetDOutputSize = 9;
+        private int SetDOutputSize = DOutput.STRUCT_SIZE;
 
         public DOutExt(byte address, uint version)
         {

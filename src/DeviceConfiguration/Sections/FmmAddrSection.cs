@@ -44,7 +44,7 @@ namespace DeviceConfiguration.Sections
         public UInt16 Version { get; set; } = 1;
 
         private int MinSectionSize = 0x02;
-        private int SetFmmAddrSize = 0x06;
+        private int SetFmmAddrSize = FmmAddr.STRUCT_SIZE;
 
         public FmmAddrSection(uint version = 1)
         {
@@ -53,7 +53,7 @@ namespace DeviceConfiguration.Sections
             {
                 case 1:
                     MinSectionSize = 0x1E;
-                    SetFmmAddrSize = 0x06;
+                    SetFmmAddrSize = FmmAddr.STRUCT_SIZE;
                     break;
                 default:
                     throw new Exception("Not implemented");
@@ -125,9 +125,9 @@ namespace DeviceConfiguration.Sections
             }
 
             int offset = MinSectionSize;
-            foreach (var _FmmAddr in FmmAddrs)
+            foreach (var fmmAddr in FmmAddrs)
             {
-                byte[] buff = _FmmAddr.ToByteArray();
+                byte[] buff = fmmAddr.ToByteArray();
                 Array.Copy(buff, 0, data, offset, buff.Length);
                 offset += buff.Length;
             }

@@ -22,7 +22,7 @@ namespace DeviceConfiguration.Sections
         public List<TOutput> TOutputs { get; set; }
 
         private int MinSectionSize = 0x02;
-        private int SetTOutputSize = 0x06;
+        private int SetTOutputSize = TOutput.STRUCT_SIZE;
 
         /// <summary>
         /// Конструктор класса TOutExt
