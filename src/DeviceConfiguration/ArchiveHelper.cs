@@ -11,7 +11,7 @@ namespace DeviceConfiguration
         /// <summary>
         /// 压缩方法
         /// </summary>
-        /// <param name="sourceData">源代码</param>
+        /// <param name="sourceData">源数据</param>
         /// <param name="compressionType">压缩方式</param>
         /// <returns></returns>
         public static byte[] CompressData(byte[] sourceData, CompressionType compressionType)

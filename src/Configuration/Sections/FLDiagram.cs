@@ -15,18 +15,18 @@ namespace Configuration.Sections
         public DeviceConfiguration.CfgResultCode FromByteArray(uint version, byte[] bytes, int offset, int size)
         {
             DiagrammVersion = BitConverter.ToUInt32(bytes, offset);
-            uint bytecodeLength = BitConverter.ToUInt32(bytes, offset + 4);
+            uint diagramLength = BitConverter.ToUInt32(bytes, offset + 4);
             DiagrammOffset = BitConverter.ToUInt16(bytes, offset + 8);
             if(DiagrammOffset < DiagramDataDefaultOffset)
             {
                 return DeviceConfiguration.CfgResultCode.UNSUPPORTED_SECTION_STRUCTURE;
             }
-            if (bytecodeLength > size - (long)DiagrammOffset || offset + (long)DiagrammOffset + bytecodeLength > bytes.Length)
+            if (diagramLength > size - (long)DiagrammOffset || offset + (long)DiagrammOffset + diagramLength > bytes.Length)
             {
                 return DeviceConfiguration.CfgResultCode.UNSUPPORTED_SECTION_STRUCTURE;
             }
-            DiagramData = new byte[bytecodeLength];
-            Array.Copy(bytes, offset + DiagrammOffset, DiagramData, 0, bytecodeLength);
+            DiagramData = new byte[diagramLength];
+            Array.Copy(bytes, offset + DiagrammOffset, DiagramData, 0, diagramLength);
             return DeviceConfiguration.CfgResultCode.SUCCESS;
         }
 

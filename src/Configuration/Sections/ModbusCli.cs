@@ -46,9 +46,9 @@ namespace Configuration.Sections
         {
             // Формируем раздел конфигурации
             byte[] Result = new byte[0];
-            foreach (ClientModbus clietModbus in ClientModbusList)
+            foreach (ClientModbus clientModbus in ClientModbusList)
             {
-                Result = Result.Concat(clietModbus.ToByteArray()).ToArray();
+                Result = Result.Concat(clientModbus.ToByteArray()).ToArray();
             }
             return Result;
         }
@@ -73,7 +73,7 @@ namespace Configuration.Sections
     /* Список мастеров*/
     public class ClientModbus
     {
-        ///<sammary>Разбор данных из файла конфигурации</sammary>
+        ///<summary>Разбор данных из файла конфигурации</summary>
         public CfgResultCode FromByteArray(byte[] bytes, int offset)
         {
             this.CommonSettingsClient.FromByteArray(bytes, offset);
@@ -87,7 +87,7 @@ namespace Configuration.Sections
             }
             return CfgResultCode.SUCCESS;
         }
-        /// <sammary>Получение массива байтов для записи в файл конфигурации</sammary>
+        /// <summary>Получение массива байтов для записи в файл конфигурации</summary>
         public byte[] ToByteArray()
         {
             byte[] Result = this.CommonSettingsClient.ToByteArray((byte)this.DeviceClientList.Count);

@@ -38,8 +38,8 @@ namespace DeviceConfiguration.Sections
         {
             // Names are joined with NUL and one more NUL is appended, so the last name is
             // terminated as well. Two names "A" and "B" give "A\0B\0", which is 4 bytes.
-            var mcs = String.Join("\0", EthernetPoints.Select(sp => sp.Name)) + '\0';
-            var namesBytes = Encoding.UTF8.GetBytes(mcs);
+            var allNames = String.Join("\0", EthernetPoints.Select(sp => sp.Name)) + '\0';
+            var namesBytes = Encoding.UTF8.GetBytes(allNames);
             var offset = 0;
             // The buffer is sized from InterfaceCount, but the loop below writes one record per
             // entry in EthernetPoints. The count and the list length must match: a shorter list
@@ -85,8 +85,8 @@ namespace DeviceConfiguration.Sections
             }
             // Everything after the records is taken as name text, including any bytes that belong
             // to the following sections. Only the first InterfaceCount names are used.
-            var bytesOtherEvents = data.Skip(offset).ToArray();
-            var names = Encoding.UTF8.GetString(bytesOtherEvents)
+            var namesBytes = data.Skip(offset).ToArray();
+            var names = Encoding.UTF8.GetString(namesBytes)
                 .Split('\0');
             for (int i = 0; i < ret.EthernetPoints.Count; ++i)
             {
@@ -205,9 +205,9 @@ namespace DeviceConfiguration.Sections
 
             // The stored length, not FullLength, decides how many name bytes are read. A stored
             // value below 24 gives a negative count and throws.
-            var ln = BitConverter.ToUInt16(bytes, 4 + offset);
+            var storedLength = BitConverter.ToUInt16(bytes, 4 + offset);
             // Trim removes the terminating NUL that is included in the stored length.
-            ret.ChannelPollName = Encoding.UTF8.GetString(bytes, 24 + offset, ln - 24).Trim('\0');
+            ret.ChannelPollName = Encoding.UTF8.GetString(bytes, 24 + offset, storedLength - 24).Trim('\0');
             return ret;
         }
 
@@ -343,8 +343,8 @@ namespace DeviceConfiguration.Sections
 
         public byte[] ToByteArray(uint version)
         {
-            var mcs = String.Join("\0", EthernetInterface.EthernetPoints.Select(sp => sp.Name)) + '\0';
-            var namesBytes = Encoding.UTF8.GetBytes(mcs);
+            var allNames = String.Join("\0", EthernetInterface.EthernetPoints.Select(sp => sp.Name)) + '\0';
+            var namesBytes = Encoding.UTF8.GetBytes(allNames);
             var PollChannelsLength = 0;
             foreach (var pc in PollChannel)
             {
@@ -381,8 +381,8 @@ namespace DeviceConfiguration.Sections
 
             // Where the polling channels start is recomputed by encoding the parsed names again.
             // This gives the right offset only when the names round-trip exactly.
-            var mcs = String.Join("\0", this.EthernetInterface.EthernetPoints.Select(sp => sp.Name)) + '\0';
-            var namesBytes = Encoding.UTF8.GetBytes(mcs);
+            var allNames = String.Join("\0", this.EthernetInterface.EthernetPoints.Select(sp => sp.Name)) + '\0';
+            var namesBytes = Encoding.UTF8.GetBytes(allNames);
             offset += EthernetInterface.MinSectionSize+ EthernetInterface.EthernetPointSize*EthernetInterface.InterfaceCount+namesBytes.Length;
             PollChannel = new ObservableCollection<PollingChannel>();
             for (int i = 0; i < EthernetInterface.PollingChannelCount; ++i)

@@ -141,17 +141,17 @@ namespace DeviceConfiguration.Sections
             offset += MinSectionSize;
             for (int i = 0; i < Count; ++i)
             {
-                var kl = SerialLinesConfig.FromByteArray(bytes, offset);
-                SerialLineConfigs.Add(kl);
+                var lineConfig = SerialLinesConfig.FromByteArray(bytes, offset);
+                SerialLineConfigs.Add(lineConfig);
                 offset += SetPointSize;
             }
             // Length of the name text, excluding the final NUL. With 3 lines and size 1 + 123 + 4
             // = 128, this gives 3 bytes (three empty names).
-            var iecOffset = size - MinSectionSize- SerialLineConfigs.Count * SetPointSize-1;
-            if (iecOffset > 0)
+            var nameSize = size - MinSectionSize- SerialLineConfigs.Count * SetPointSize-1;
+            if (nameSize > 0)
             {
                 var splits = Encoding.UTF8
-                .GetString(bytes, offset, iecOffset)
+                .GetString(bytes, offset, nameSize)
                 .Split('\0');
                 // Names are applied only when splitting yields exactly Count parts. Excluding the
                 // trailing NUL makes "A\0B\0C\0" split into exactly 3 parts.
@@ -169,17 +169,17 @@ namespace DeviceConfiguration.Sections
 
         public byte[] ToByteArray(uint version)
         {
-            var mcs = String.Join("\0", SerialLineConfigs.Select(sp => sp.Name)) + '\0';
-            var buffer = Encoding.UTF8.GetBytes(mcs);
+            var allNames = String.Join("\0", SerialLineConfigs.Select(sp => sp.Name)) + '\0';
+            var buffer = Encoding.UTF8.GetBytes(allNames);
 
             // Example: 3 default lines with empty names give 1 + 3*41 + 3 = 127 bytes. The names
             // joined as "\0\0" plus the final NUL take 3 bytes.
             var ret = new byte[MinSectionSize + (SerialLineConfigs.Count * SetPointSize)+buffer.Length];
             ret[0] = (byte)SerialLineConfigs.Count;
             var offset = MinSectionSize;
-            foreach (var mc in SerialLineConfigs)
+            foreach (var lineConfig in SerialLineConfigs)
             {
-                var bytes =  mc.ToByteArray(Version);
+                var bytes =  lineConfig.ToByteArray(Version);
                 Array.Copy(bytes, 0, ret, offset, bytes.Length);
                 offset += bytes.Length;
             }            

@@ -18,7 +18,7 @@ namespace DeviceConfiguration.Sections
         /// These are the header and record sizes in bytes. They stay 1 and 28 for every version,
         /// because the 0x01 branch only restates them.
         /// </summary>
-        int ISectionSize = 1;
+        int MinSectionSize = 1;
         int SetPointSize = 28;
 
         public SerialLinesExt(byte addres, uint version)
@@ -26,7 +26,7 @@ namespace DeviceConfiguration.Sections
             Version = version;
             if (Version == 0x01)
             {
-                ISectionSize = 1;
+                MinSectionSize = 1;
                 SetPointSize = 28;
             }
             SerialLineConfigs = new List<SerialLineExtConfig>();
@@ -36,15 +36,15 @@ namespace DeviceConfiguration.Sections
         {
             if (bytes == null || offset < 0 || size < 0 || offset > bytes.Length)
                 return CfgResultCode.INVALID_ARGUMENTS;
-            if (size < ISectionSize || size > bytes.Length - offset)
+            if (size < MinSectionSize || size > bytes.Length - offset)
                 return CfgResultCode.INVALID_SECTION_SIZE;
             ushort count = bytes[offset];
             // The product is computed in long so a large count cannot overflow. All count records
             // must fit after the header.
-            if ((long)count * SetPointSize > size - ISectionSize)
+            if ((long)count * SetPointSize > size - MinSectionSize)
                 return CfgResultCode.INVALID_SECTION_SIZE;
             Count = count;
-            offset += ISectionSize;  // Сдвигаем отступ на размер секции линий.
+            offset += MinSectionSize;  // Сдвигаем отступ на размер секции линий.
             // Records are appended to SerialLineConfigs, so parse into a fresh instance.
             for (int i = 0; i < Count; i++)
             {
@@ -54,7 +54,7 @@ namespace DeviceConfiguration.Sections
             }
             // The names block ends with one '\0'. Excluding it lets Split return one entry per
             // line, e.g. "a\0b\0" gives 3 bytes and two names.
-            int nameSize = size - ISectionSize - SerialLineConfigs.Count * SetPointSize - 1; // отнимаем нуль терминатор.
+            int nameSize = size - MinSectionSize - SerialLineConfigs.Count * SetPointSize - 1; // отнимаем нуль терминатор.
             if (nameSize > 0)
             {
                 string[] names = Encoding.UTF8.GetString(bytes, offset, nameSize).Split('\0');
@@ -79,15 +79,15 @@ namespace DeviceConfiguration.Sections
             byte[] names = Encoding.UTF8.GetBytes(allNames);
             #endregion
             #region Настройки
-            byte[] spBytes = new byte[ISectionSize + SerialLineConfigs.Count * SetPointSize + names.Length];
+            byte[] spBytes = new byte[MinSectionSize + SerialLineConfigs.Count * SetPointSize + names.Length];
             // The header is written from SerialLineConfigs.Count, so it matches the records.
             spBytes[0] = (byte)SerialLineConfigs.Count;
-            int offset = ISectionSize;
+            int offset = MinSectionSize;
 
-            foreach (SerialLineExtConfig setPoint in SerialLineConfigs)
+            foreach (SerialLineExtConfig lineConfig in SerialLineConfigs)
             {
                 // Exactly SetPointSize bytes of each record are copied.
-                Array.Copy(setPoint.ToByteArray(), 0, spBytes, offset, SetPointSize);
+                Array.Copy(lineConfig.ToByteArray(), 0, spBytes, offset, SetPointSize);
                 offset += SetPointSize;
             }
             #endregion

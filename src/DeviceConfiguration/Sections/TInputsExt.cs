@@ -22,13 +22,13 @@ namespace DeviceConfiguration.Sections
         /// </summary>
         public static TInput FromByteArray(byte[] bytes, int offset)
         {
-            var setPoint = new TInput
+            var tInput = new TInput
             {
                 Number = BitConverter.ToUInt16(bytes, 0 + offset),
                 Id = BitConverter.ToUInt32(bytes, 2 + offset),
                 IsUsed = bytes[6 + offset],
             };
-            return setPoint;
+            return tInput;
         }
 
         public byte[] ToByteArray()
@@ -118,11 +118,11 @@ namespace DeviceConfiguration.Sections
             Array.Copy(BitConverter.GetBytes((ushort)TInputs.Count), 0, spBytes, 0, 2);
             int offset = MinSectionSize;
 
-            foreach (TInput setPoint in TInputs)
+            foreach (TInput tInput in TInputs)
             {
-                var setPointBytes = setPoint.ToByteArray();
-                Array.Copy(setPointBytes, 0, spBytes, offset, setPointBytes.Length);
-                offset += setPointBytes.Length;
+                var tInputBytes = tInput.ToByteArray();
+                Array.Copy(tInputBytes, 0, spBytes, offset, tInputBytes.Length);
+                offset += tInputBytes.Length;
 
             }
             #endregion
